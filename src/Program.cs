@@ -121,7 +121,7 @@ namespace Lordalix
                         instances = server.getInstances(NetAppOntapAPI.API.NetAppObjects.NetworkInterface);
                         break;
                     case "snapshot":
-                        instances = server.getLuns();
+                        instances = server.getSnapshots();
                         break;
                     case "snapmirror":
                         instances = server.GetSnapMirrors();
