@@ -60,10 +60,9 @@ namespace Lordalix
 
             try
             {
-                NetAppServer server = null;
                 // The logger is passed by ref, so the server may replace the instance used from
                 // here on.
-                server = new NetAppServer(config, ref logger);
+                NetAppServer server = new NetAppServer(config, ref logger);
                 Dictionary<string, string> tmp = server.getVersion();
                 // Version fields are read by key, so a response without one of these keys raises
                 // an exception, which the general handler reports.
