@@ -182,7 +182,7 @@ namespace Lordalix
                 if (result.Length > 0) Console.WriteLine(result);
                 // Error and empty-list messages are printed after any XML. Both are only set when
                 // result stayed empty, so normally just one of the two is written.
-                if (output != default) Console.WriteLine(output);
+                if (output != null) Console.WriteLine(output);
             }
         }
     }
