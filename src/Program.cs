@@ -63,16 +63,16 @@ namespace Lordalix
                 // The logger is passed by ref, so the server may replace the instance used from
                 // here on.
                 NetAppServer server = new NetAppServer(config, ref logger);
-                Dictionary<string, string> tmp = server.getVersion();
+                Dictionary<string, string> version = server.getVersion();
                 // Version fields are read by key, so a response without one of these keys raises
                 // an exception, which the general handler reports.
-                int gen = Utils.Convert<int>(tmp["generation"], "gen");
-                int major = Utils.Convert<int>(tmp["major"], "major");
-                int minor = Utils.Convert<int>(tmp["minor"], "minor");
+                int gen = Utils.Convert<int>(version["generation"], "gen");
+                int major = Utils.Convert<int>(version["major"], "major");
+                int minor = Utils.Convert<int>(version["minor"], "minor");
 
-                tmp = server.getAPIVersion();
-                int api_major = Utils.Convert<int>(tmp["major-version"], "api_major");
-                int api_minor = Utils.Convert<int>(tmp["minor-version"], "api_minor");
+                version = server.getAPIVersion();
+                int api_major = Utils.Convert<int>(version["major-version"], "api_major");
+                int api_minor = Utils.Convert<int>(version["minor-version"], "api_minor");
 
                 Dictionary<string, string> instances = null;
                 switch (action)
